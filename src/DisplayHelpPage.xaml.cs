@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace FFME
+{
+    public partial class DisplayHelpPage : Page
+    {
+        public DisplayHelpPage()
+        {
+            InitializeComponent();
+            // An implicit Page style does not apply to a derived page type, so it is set here.
+            // This throws if no such resource exists.
+            Style = (System.Windows.Style)FindResource(typeof(Page));
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using FFME.Properties;
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace FFME
+{
+	/// <summary>
+	/// Runs ffmpeg.exe under the PWD setting and parses its stderr, where it writes both metadata
+	/// and progress.
+	/// </summary>
+	class FFmpegHandler
+	{
+        public static Boolean Execute(String command, IProgress<int> progress)
+       {
+            try { 
+            Process process = new Process();
+            process.StartInfo.FileName = Settings.Default.PWD + "\\ffmpeg\\ffmpeg.exe";
+            process.StartInfo.Arguments = command;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.Start();
+            StreamReader reader = process.StandardError;
+            string current;
+            // Starts at 1 so a missing Duration line does not divide by zero; progress would then
+            // exceed 100.
+            double total = 1;
+            double time = 0;
+            do
+            {
+                current = reader.ReadLine();
+                // Duration line example "Duration: 00:01:30.00, start: ..." becomes
+                // "Duration:00:01:30.00" after removing spaces and cutting at the comma; dropping
+                // 10 characters leaves 00:01:30.00, so total is 90.
+                if (current.Contains("Duration: ") && current.Contains("start:"))
+                {
+                    current = current.Replace(" ", "");
+                    int index = current.IndexOf(',');
+                    total = TimeSpan.Parse(current.Remove(index).Remove(0, 10)).TotalSeconds;
+                }
+                else if (current.Contains("time="))
+                {
+                    int start = current.IndexOf("time=");
+                    int end = current.IndexOf(" ", start);
+                    // With time=00:00:45.00 and total 90, progress reports ceil(50) = 50.
+                    time = TimeSpan.Parse(current.Substring(start, end - start ).Replace(" ", "").Remove(0, 5)).TotalSeconds;
+                    progress.Report((int)Math.Ceiling((double)time / (double)total * 100));
+                }
+            }
+            while (!reader.EndOfStream);
+            process.WaitForExit();
+            process.Close();
+            }
+            catch
+            {
+            }
+            // Returns true even when the run or parsing fails, since every exception is swallowed.
+            return true;
+        }
+
+        public static String GetMovieID(String input_file_path)
+        {
+            String last_parameter = " -i \"" + input_file_path + "\"";
+            try
+            {
+                Process process = new Process();
+                process.StartInfo.FileName = Settings.Default.PWD + "\\ffmpeg\\ffmpeg.exe";
+                process.StartInfo.Arguments = last_parameter;
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardError = true;
+                process.Start();
+                StreamReader reader = process.StandardError;
+                do
+                {
+                    String currentLine = reader.ReadLine();
+                    // Returns the first stderr line containing "comment" as-is, label included;
+                    // the process is left running when it returns early.
+                    if (currentLine.Contains("comment"))
+                        return currentLine;
+                }
+                while (!reader.EndOfStream);
+                process.WaitForExit();
+                process.Close();
+            }
+            catch
+            {
+            }
+            return null;
+        }
+
+        public static String GetPoster(String input_file_path)
+        {
+            String output_temp_file_path = Path.GetDirectoryName(input_file_path) +"\\poster.png";
+            // -y overwrites any earlier poster.png in the input's folder; stream 0:2 is copied as
+            // a single frame.
+            String last_parameter = "-y -i \"" + input_file_path + "\" -c copy -map 0:2 -vframes 1 \"" + output_temp_file_path + "\"";
+            
+            try
+            {
+               
+                Process process2 = new Process();
+                process2.StartInfo.FileName = Settings.Default.PWD + "\\ffmpeg\\ffmpeg.exe";
+                process2.StartInfo.Arguments = last_parameter;
+                process2.StartInfo.UseShellExecute = false;
+                process2.StartInfo.CreateNoWindow = true;
+                process2.StartInfo.RedirectStandardOutput = true;
+                process2.StartInfo.RedirectStandardError = true;
+                process2.Start();
+                StreamReader reader = process2.StandardError;
+                // Stderr is drained so ffmpeg does not block on a full pipe before exiting.
+                do
+                {
+                    String currentLine = reader.ReadLine();
+                }
+                while (!reader.EndOfStream);
+                process2.WaitForExit();
+                process2.Close();
+            }
+            catch
+            {
+            }
+          
+              // Success is judged only by the output file existing, which may be left over from an
+              // earlier run.
+              return File.Exists(output_temp_file_path) ? output_temp_file_path : null;
+        }
+     
+
+    }
+}
