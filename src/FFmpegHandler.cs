@@ -55,8 +55,9 @@ namespace FFME
             }
             catch
             {
+                // A run that fails to start, or output that can't be parsed, is a failure.
+                return false;
             }
-            // Returns true even when the run or parsing fails, since every exception is swallowed.
             return true;
         }
 
@@ -77,10 +78,11 @@ namespace FFME
                 do
                 {
                     String currentLine = reader.ReadLine();
-                    // Returns the first stderr line containing "comment" as-is, label included;
-                    // the process is left running when it returns early.
+                    // The first stderr line containing "comment" holds the ID after its first
+                    // ':', e.g. "    comment         : 4711" gives "4711"; the process is left
+                    // running when it returns early.
                     if (currentLine.Contains("comment"))
-                        return currentLine;
+                        return currentLine.Substring(currentLine.IndexOf(':') + 1).Trim();
                 }
                 while (!reader.EndOfStream);
                 process.WaitForExit();
@@ -95,13 +97,13 @@ namespace FFME
         public static String GetPoster(String input_file_path)
         {
             String output_temp_file_path = Path.GetDirectoryName(input_file_path) +"\\poster.png";
-            // -y overwrites any earlier poster.png in the input's folder; stream 0:2 is copied as
-            // a single frame.
+            // Stream 0:2 is copied as a single frame into poster.png in the input's folder.
             String last_parameter = "-y -i \"" + input_file_path + "\" -c copy -map 0:2 -vframes 1 \"" + output_temp_file_path + "\"";
             
             try
             {
-               
+                // An earlier movie's poster is removed first, so only this run's output counts.
+                File.Delete(output_temp_file_path);
                 Process process2 = new Process();
                 process2.StartInfo.FileName = Settings.Default.PWD + "\\ffmpeg\\ffmpeg.exe";
                 process2.StartInfo.Arguments = last_parameter;
@@ -124,8 +126,7 @@ namespace FFME
             {
             }
           
-              // Success is judged only by the output file existing, which may be left over from an
-              // earlier run.
+              // Success is judged by the output file existing.
               return File.Exists(output_temp_file_path) ? output_temp_file_path : null;
         }
      
