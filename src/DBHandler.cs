@@ -130,7 +130,7 @@ namespace FFME
         /// Each call writes one EventLog row, even when sending fails. A nonzero local skips the
         /// service and is stored as Synced unchanged.
         /// </summary>
-        public async void InsertLog(string log_event, string description, int local = 0)
+        public async Task InsertLog(string log_event, string description, int local = 0)
         {
             int synced = local;
             requestObj.Token = MainData.Token;

@@ -20,8 +20,9 @@ namespace FFME {
         private static readonly Regex _regex = new Regex("[^0-9]+");
         private Brush default_textbox_borderbrush;
         /// <summary>
-        /// Flipped on every non-empty state selection and read by the city handler. When it is
-        /// true, the town list is cleared instead of loaded, and the flag is set back to false.
+        /// Set on every state selection to whether a city is selected, since the new city list
+        /// then clears that selection and raises the city handler. When it is true, that handler
+        /// clears the town list instead of loading it, and sets the flag back to false.
         /// </summary>
         bool state_changed = true;
         Dictionary<string, string> country_currency;
@@ -149,7 +150,7 @@ namespace FFME {
                 if (responseObj.Code == 1) {
                     try {
                         // The END log is written before the logs are deleted, in this order.
-                        DBHandler.GetInstance().InsertLog("END", "poll=true", 0);
+                        await DBHandler.GetInstance().InsertLog("END", "poll=true", 0);
                     } catch {
                         throw new Exception("Error 213");
                     }
@@ -218,7 +219,7 @@ namespace FFME {
             // Stops the -1 raised when a country change clears the selection.
             if (combo_state.SelectedIndex == -1) return;
 
-            if (state_changed) state_changed = false; else state_changed = true;
+            state_changed = combo_city.SelectedIndex != -1;
 
             // Single quotes are doubled to keep the value inside the SQL literal, e.g. O'Neil
             // becomes 'O''Neil'.

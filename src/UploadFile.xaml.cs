@@ -96,6 +96,8 @@ namespace FFME
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 survey_attachment_file_path = dlg.FileName;
+                // Send stays off until the new choice passes both checks below.
+                this.bt_attchment_send.IsEnabled = false;
                 FileInfo fi = new FileInfo(survey_attachment_file_path);
                 // 1048576 bytes is one MiB, and the limit is 127 MiB. The division is in double,
                 // so fractions count: 133169152 bytes is exactly 127.0 and passes, while one more
@@ -107,9 +109,10 @@ namespace FFME
                     survey_attachment_file_path = null;
                     return;
                 }
-                // The match is exact, including case, against the extension with its leading dot.
-                // A file with no extension gives an empty string, which is not in the list.
-                if (!forbidden_file_extensions.Contains(Path.GetExtension(survey_attachment_file_path)))
+                // The extension with its leading dot is matched in lower case, so ".EXE" is
+                // refused too. A file with no extension gives an empty string, which is not in the
+                // list.
+                if (!forbidden_file_extensions.Contains(Path.GetExtension(survey_attachment_file_path).ToLowerInvariant()))
                 {
                     this.tb_attachment_file_address.Text = survey_attachment_file_path;
                     this.tb_attachment_file_title.Text = Path.GetFileName(survey_attachment_file_path);
@@ -118,6 +121,7 @@ namespace FFME
                 else
                 {
                     MessageHandler.ShowMessageBox((Application.Current.Resources["poll_attachment_forbidden_file"]).ToString(), (Application.Current.Resources["poll_error"]).ToString(), "", MessageBoxImage.Error);
+                    survey_attachment_file_path = null;
                 }
             }
 
@@ -164,8 +168,8 @@ namespace FFME
                 
                 ServiceResponse uploadResponseObj = new ServiceResponse();
                 // The upload call is synchronous, so it runs on its own thread to keep the window
-                // responsive. The finally block runs even if the upload throws. In that case
-                // uploadResponseObj is still the default instance made above.
+                // responsive. When the upload fails, UploadFileService shows its own message and
+                // returns null; the finally block then shows nothing more and the window stays open.
                 Thread A = new Thread(o =>
                 {
                     try
@@ -174,7 +178,7 @@ namespace FFME
                     }
                     finally
                     {
-                        if (uploadResponseObj.Code == 1)
+                        if (uploadResponseObj?.Code == 1)
                         {
                             UploadFileData uploadFileData = JsonConvert.DeserializeObject<UploadFileData>(uploadResponseObj.Data.ToString());
                             // The worker thread cannot touch WPF objects, so the results go back
@@ -189,7 +193,7 @@ namespace FFME
                                 this.Close();
                             }));
                         }
-                        else
+                        else if (uploadResponseObj != null)
                         {
                             Dispatcher.Invoke(new Action(() =>
                             {
