@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -86,16 +85,6 @@ namespace FFME.Tests
 
             File.Delete(Path.Combine(root, "ffmpeg", "ffmpeg.exe"));
             Assert.False(FFmpegHandler.Execute("-y -i \"" + clip + "\" \"" + Path.Combine(movies, "out2.mp4") + "\"", new RecordingProgress()));
-        }
-
-        private class RecordingProgress : IProgress<int>
-        {
-            public List<int> Values { get; } = new List<int>();
-
-            public void Report(int value)
-            {
-                Values.Add(value);
-            }
         }
     }
 }
