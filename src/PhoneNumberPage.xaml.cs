@@ -34,7 +34,7 @@ namespace FFME
                 {
                     // The code has been sent; asking again sends a new one.
                     panel_verify_code.Visibility = Visibility.Visible;
-                    bt_get_code.SetResourceReference(ContentProperty, "verification_resend_verification_code");
+                    bt_get_code.SetResourceReference(Button.ContentProperty, "verification_resend_verification_code");
                 }
                 else
                     MessageHandler.ShowMessageBox(responseObj.Message, Application.Current.Resources["service_error"].ToString(), "OK", MessageBoxImage.Error);

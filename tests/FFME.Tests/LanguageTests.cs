@@ -13,7 +13,7 @@ namespace FFME.Tests
             string src = Path.Combine(TestPaths.Root, "src");
             var used = Directory.GetFiles(src, "*.*", SearchOption.AllDirectories)
                 .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains(Path.Combine("Resources", "Lang")) && !f.Contains("obj"))
-                .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"Resources\[""(\w+)""\]|\{DynamicResource (\w+)\}|FindResource\(""(\w+)""\)|SetResourceReference\(\w+, ""(\w+)""\)").Cast<Match>())
+                .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"Resources\[""(\w+)""\]|\{DynamicResource (\w+)\}|FindResource\(""(\w+)""\)|SetResourceReference\([\w.]+, ""(\w+)""\)").Cast<Match>())
                 .Select(m => m.Groups.Cast<Group>().Skip(1).First(g => g.Success).Value)
                 .Distinct().OrderBy(k => k).ToList();
             Assert.Contains("service_file_upload_max_size_exceed", used);
