@@ -12,7 +12,7 @@ namespace FFME.Tests
         {
             string src = Path.Combine(TestPaths.Root, "src");
             var used = Directory.GetFiles(src, "*.*", SearchOption.AllDirectories)
-                .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains(Path.Combine("Resources", "Lang")) && !f.Contains("obj"))
+                .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains(Path.Combine("Resources", "Lang")) && !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"Resources\[""(\w+)""\]|\{DynamicResource (\w+)\}|FindResource\(""(\w+)""\)|SetResourceReference\([\w.]+, ""(\w+)""\)").Cast<Match>())
                 .Select(m => m.Groups.Cast<Group>().Skip(1).First(g => g.Success).Value)
                 .Distinct().OrderBy(k => k).ToList();
