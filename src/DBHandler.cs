@@ -121,7 +121,7 @@ namespace FFME
 
         public void Close()
         {
-            connection.Close();
+            if (connection != null) connection.Close();
             if (city_connection != null) city_connection.Close();
             if (currency_connection != null) currency_connection.Close();
         }
