@@ -1,5 +1,8 @@
 using System.IO;
 
+// Test classes share Settings.Default, whose first load under Mono is not thread-safe
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FFME.Tests
 {
     static class TestPaths
