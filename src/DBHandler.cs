@@ -237,8 +237,11 @@ namespace FFME
                         return false;
                     }
                 }
-                // The flag is cleared only after every selected row has been sent.
-                InsertSettings("UNSYNCEDLOGS", "0");
+                // The flag is cleared only after every selected row has been sent, and only when no
+                // other user's row is left unsynced either.
+                command.CommandText = "SELECT COUNT(*) FROM EventLog WHERE Synced = '0'";
+                command.Parameters.Clear();
+                if ((long)command.ExecuteScalar() == 0) InsertSettings("UNSYNCEDLOGS", "0");
                 data_reader.Close();
                 command_reader.Reset();
             }
@@ -246,13 +249,13 @@ namespace FFME
         }
 
         /// <summary>
-        /// A non-empty value must contain '='. The text between the first and second '=' is
-        /// returned, so "seat=12" gives "12" and "a=b=c" gives "b". Null or empty gives "".
+        /// The text between the first and second '=' is returned, so "seat=12" gives "12" and
+        /// "a=b=c" gives "b". Null, empty or a value without '=' gives "".
         /// </summary>
         private string GetDescription(string v)
         {
             string tmp = "";
-            if (!string.IsNullOrEmpty(v))
+            if (!string.IsNullOrEmpty(v) && v.Contains("="))
             {
                 tmp = v.Split('=')[1];
             }
@@ -275,7 +278,7 @@ namespace FFME
             {
                 arr[0] = data_reader.GetString(1);
                 arr[1] = data_reader.GetString(4);
-                arr[2] = data_reader.GetString(5).Split('=')[1];
+                arr[2] = GetDescription(data_reader.GetString(5));
             }
 
             data_reader.Close();

@@ -33,12 +33,13 @@ namespace FFME
                 current = reader.ReadLine();
                 // Duration line example "Duration: 00:01:30.00, start: ..." becomes
                 // "Duration:00:01:30.00" after removing spaces and cutting at the comma; dropping
-                // 10 characters leaves 00:01:30.00, so total is 90.
+                // 9 characters leaves 00:01:30.00, so total is 90. A Duration of N/A counts as
+                // missing.
                 if (current.Contains("Duration: ") && current.Contains("start:"))
                 {
                     current = current.Replace(" ", "");
                     int index = current.IndexOf(',');
-                    total = TimeSpan.Parse(current.Remove(index).Remove(0, 10)).TotalSeconds;
+                    if (TimeSpan.TryParse(current.Remove(index).Remove(0, 9), out TimeSpan duration)) total = duration.TotalSeconds;
                 }
                 else if (current.Contains("time="))
                 {
@@ -79,10 +80,13 @@ namespace FFME
                 {
                     String currentLine = reader.ReadLine();
                     // The first stderr line containing "comment" holds the ID after its first
-                    // ':', e.g. "    comment         : 4711" gives "4711"; the process is left
-                    // running when it returns early.
+                    // ':', e.g. "    comment         : 4711" gives "4711"; the process is closed
+                    // before it returns early.
                     if (currentLine.Contains("comment"))
+                    {
+                        process.Close();
                         return currentLine.Substring(currentLine.IndexOf(':') + 1).Trim();
+                    }
                 }
                 while (!reader.EndOfStream);
                 process.WaitForExit();

@@ -262,14 +262,15 @@ namespace FFME {
         }
 
         private void Tb_total_sale_compulsive_LostFocus(object sender, RoutedEventArgs e) {
-            if (tb_total_sale_compulsive.Text.Length == 0) tb_total_sale_compulsive.Text = "0";
-            // The total is recomputed in long from both fields, e.g. 1500 + 250 gives 1750. An
-            // empty field is reset to "0" first so that long.Parse gets a number.
+            if (!long.TryParse(tb_total_sale_compulsive.Text, out _)) tb_total_sale_compulsive.Text = "0";
+            // The total is recomputed in long from both fields, e.g. 1500 + 250 gives 1750. A
+            // field that is not a number, such as an empty, pasted, spaced or too long one, is
+            // reset to "0" first so that long.Parse gets a number.
             tb_total_sale.Text = (long.Parse(tb_total_sale_compulsive.Text) + long.Parse(tb_total_sale_voluntary.Text)).ToString();
         }
 
         private void Tb_total_sale_voluntary_LostFocus(object sender, RoutedEventArgs e) {
-            if (tb_total_sale_voluntary.Text.Length == 0) tb_total_sale_voluntary.Text = "0";
+            if (!long.TryParse(tb_total_sale_voluntary.Text, out _)) tb_total_sale_voluntary.Text = "0";
             // Same recomputation as for the compulsive field, triggered from the other box.
             tb_total_sale.Text = (long.Parse(tb_total_sale_compulsive.Text)+ long.Parse(tb_total_sale_voluntary.Text)).ToString();
         }

@@ -49,7 +49,7 @@ namespace FFME
             {-16, (Application.Current.Resources["service_file_upload_one_use_token_failed"]).ToString()},
             {-17, (Application.Current.Resources["service_file_upload_max_size_exceed"]).ToString()}
         };
-        private List<string> forbidden_file_extensions = new List<string> { ".app", ".asp", ".bat", ".cmmd", ".com", ".csh", ".exe", ".js", ".jse", ".msi", ".reg", ".vb", ".vbe", ".vbs" };
+        private List<string> forbidden_file_extensions = new List<string> { ".app", ".asp", ".bat", ".cmd", ".com", ".csh", ".exe", ".js", ".jse", ".msi", ".reg", ".vb", ".vbe", ".vbs" };
 
         private Progress<int> uploadProgress;
         private string survey_attachment_file_path;
@@ -185,10 +185,10 @@ namespace FFME
                             // through the window's dispatcher.
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                // This expects an open PollPage to collect the attachment id. With
-                                // none open, FirstOrDefault returns null.
+                                // An open PollPage collects the attachment id. With none open, as
+                                // when it was closed during the upload, there is nothing to add to.
                                 PollPage PP = Application.Current.Windows.OfType<PollPage>().FirstOrDefault();
-                                PP.attachments_id.Add(uploadFileData.ID.ToString());
+                                PP?.attachments_id.Add(uploadFileData.ID.ToString());
                                 MessageHandler.ShowMessageBox((Application.Current.Resources["poll_attachment_successful"]).ToString(), "", "", MessageBoxImage.Information);
                                 this.Close();
                             }));

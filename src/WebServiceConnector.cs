@@ -139,6 +139,7 @@ namespace FFME
             // FileLink is read through WebClient, so it may be a local path or a URL; the whole
             // file is held in memory.
             var barr = webClient.DownloadData(uploadFileRequest.FileLink);
+            webClient.Dispose();
             Dictionary<String, object> postParameters = new Dictionary<String, object>();
             postParameters.Add("fileToUpload", new FormUpload.FileParameter(barr, Path.GetFileName(uploadFileRequest.FileLink), contentType));
             String formDataBoundary = "Someone";
@@ -157,8 +158,8 @@ namespace FFME
             }
             StreamReader sr = new StreamReader(webResponse.GetResponseStream());
             String result = sr.ReadToEnd();
-            response = JsonConvert.DeserializeObject<ServiceResponse>(result);
             webResponse.Close();
+            response = JsonConvert.DeserializeObject<ServiceResponse>(result);
             }
             catch (Exception ex)
             {

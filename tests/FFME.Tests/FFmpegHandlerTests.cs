@@ -83,6 +83,17 @@ namespace FFME.Tests
             Assert.Equal(progress.Values.OrderBy(v => v), progress.Values);
             Assert.True(progress.Values.Last() >= 95);
 
+            // Two frames of 10:00:01 each: a Duration of ten hours or more keeps its first digit.
+            string long_clip = Path.Combine(movies, "long.mkv");
+            Run(ffmpeg, "-v error -y -f lavfi -i color=c=red:s=16x16:r=1/36001:d=72002 -c:v png \"" + long_clip + "\"");
+            progress = new RecordingProgress();
+            Assert.True(FFmpegHandler.Execute("-y -i \"" + long_clip + "\" -c copy \"" + Path.Combine(movies, "long2.mkv") + "\"", progress));
+            Assert.NotEmpty(progress.Values);
+            Assert.All(progress.Values, v => Assert.InRange(v, 0, 100));
+
+            // A generated input reports its Duration as N/A.
+            Assert.True(FFmpegHandler.Execute("-y -f lavfi -i testsrc=duration=1:size=32x32 \"" + Path.Combine(movies, "na.mp4") + "\"", new RecordingProgress()));
+
             File.Delete(Path.Combine(root, "ffmpeg", "ffmpeg.exe"));
             Assert.False(FFmpegHandler.Execute("-y -i \"" + clip + "\" \"" + Path.Combine(movies, "out2.mp4") + "\"", new RecordingProgress()));
         }
