@@ -72,7 +72,7 @@ namespace FFME
         }
 
 
-        private async Task<TResponse> CallServic<TRequest, TResponse>(TRequest tRequest, WsMethod wsMethod)
+        private async Task<TResponse> CallService<TRequest, TResponse>(TRequest tRequest, WsMethod wsMethod)
         {
             string request = JsonConvert.SerializeObject(tRequest);
             var response = await PostService(request, wsMethod);
@@ -84,45 +84,45 @@ namespace FFME
 
         public async Task<GetCodeResponse> GetCodeService(GetCodeRequest getCodeRequest)
         {
-              return await CallServic<GetCodeRequest, GetCodeResponse>(getCodeRequest, WsMethod.GetCode2);
+              return await CallService<GetCodeRequest, GetCodeResponse>(getCodeRequest, WsMethod.GetCode2);
 
         }
 
         public async Task<VerifyCodeResponse> VerifyCodeService(VerifyCodeRequest verifyCodeRequest)
         {
-            return await CallServic<VerifyCodeRequest, VerifyCodeResponse>(verifyCodeRequest, WsMethod.VerifyCode);
+            return await CallService<VerifyCodeRequest, VerifyCodeResponse>(verifyCodeRequest, WsMethod.VerifyCode);
 
         }
 
         public async Task<SetProjectorResponse> SetProjectorService(SetProjectorRequest setProjectorRequest)
         {
-            return await CallServic<SetProjectorRequest, SetProjectorResponse>(setProjectorRequest, WsMethod.SetProjector);
+            return await CallService<SetProjectorRequest, SetProjectorResponse>(setProjectorRequest, WsMethod.SetProjector);
 
         }
 
         public async Task<FeedBackResponse> FeedBackService(FeedBackRequest feedBackRequest)
         {
-            return await CallServic<FeedBackRequest, FeedBackResponse>(feedBackRequest, WsMethod.FeedBack2);
+            return await CallService<FeedBackRequest, FeedBackResponse>(feedBackRequest, WsMethod.FeedBack2);
         }
 
         public async Task<SetLogResponse> SetLogService(SetLogRequest setLogRequest)
         {
-            return await CallServic<SetLogRequest, SetLogResponse>(setLogRequest, WsMethod.SetLog);
+            return await CallService<SetLogRequest, SetLogResponse>(setLogRequest, WsMethod.SetLog);
         }
 
         public async Task<GetLogResponse> GetLogService(GetLogRequest getLogRequest)
         {
-            return await CallServic<GetLogRequest, GetLogResponse>(getLogRequest, WsMethod.GetLog);
+            return await CallService<GetLogRequest, GetLogResponse>(getLogRequest, WsMethod.GetLog);
         }
 
         public async Task<GetMoviesResponse> GetMovieService(GetMoviesRequest getMoviesRequest)
         {
-            return await CallServic<GetMoviesRequest, GetMoviesResponse>(getMoviesRequest, WsMethod.GetMovies);
+            return await CallService<GetMoviesRequest, GetMoviesResponse>(getMoviesRequest, WsMethod.GetMovies);
         }
 
         public async Task<ServiceResponse> GetUploadTokenService(GetUploadTokenRequest getUploadTokenRequest)
         {
-            return await CallServic<GetUploadTokenRequest, ServiceResponse>(getUploadTokenRequest, WsMethod.GetUploadToken);
+            return await CallService<GetUploadTokenRequest, ServiceResponse>(getUploadTokenRequest, WsMethod.GetUploadToken);
         }
 
         /// <summary>
@@ -138,10 +138,10 @@ namespace FFME
             WebClient webClient = new WebClient();
             // FileLink is read through WebClient, so it may be a local path or a URL; the whole
             // file is held in memory.
-            var barr = webClient.DownloadData(uploadFileRequest.FileLink);
+            var fileBytes = webClient.DownloadData(uploadFileRequest.FileLink);
             webClient.Dispose();
             Dictionary<String, object> postParameters = new Dictionary<String, object>();
-            postParameters.Add("fileToUpload", new FormUpload.FileParameter(barr, Path.GetFileName(uploadFileRequest.FileLink), contentType));
+            postParameters.Add("fileToUpload", new FormUpload.FileParameter(fileBytes, Path.GetFileName(uploadFileRequest.FileLink), contentType));
             String formDataBoundary = "Someone";
             HttpWebResponse webResponse = null;
             try
@@ -151,7 +151,7 @@ namespace FFME
             }
             catch (Exception ex)
             {
-                MessageHandler.ShowMessageBox(ex.Message.ToString(), "", "", MessageBoxImage.Asterisk);
+                MessageHandler.ShowMessageBox(ex.Message, "", "", MessageBoxImage.Asterisk);
                 // A failed post returns null at once, so the outer handler never shows a second
                 // message.
                 return null;
@@ -163,7 +163,7 @@ namespace FFME
             }
             catch (Exception ex)
             {
-                MessageHandler.ShowMessageBox(ex.Message.ToString(), "", "", MessageBoxImage.Asterisk);
+                MessageHandler.ShowMessageBox(ex.Message, "", "", MessageBoxImage.Asterisk);
             }
             return response;
         }
