@@ -47,7 +47,7 @@ namespace FFME
                     int end = current.IndexOf(" ", start);
                     // With time=00:00:45.00 and total 90, progress reports ceil(50) = 50.
                     time = TimeSpan.Parse(current.Substring(start, end - start ).Replace(" ", "").Remove(0, 5)).TotalSeconds;
-                    progress.Report((int)Math.Ceiling((double)time / (double)total * 100));
+                    progress.Report((int)Math.Ceiling(time / total * 100));
                 }
             }
             while (!reader.EndOfStream);
@@ -108,23 +108,23 @@ namespace FFME
             {
                 // An earlier movie's poster is removed first, so only this run's output counts.
                 File.Delete(output_temp_file_path);
-                Process process2 = new Process();
-                process2.StartInfo.FileName = Settings.Default.PWD + "\\ffmpeg\\ffmpeg.exe";
-                process2.StartInfo.Arguments = last_parameter;
-                process2.StartInfo.UseShellExecute = false;
-                process2.StartInfo.CreateNoWindow = true;
-                process2.StartInfo.RedirectStandardOutput = true;
-                process2.StartInfo.RedirectStandardError = true;
-                process2.Start();
-                StreamReader reader = process2.StandardError;
+                Process process = new Process();
+                process.StartInfo.FileName = Settings.Default.PWD + "\\ffmpeg\\ffmpeg.exe";
+                process.StartInfo.Arguments = last_parameter;
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardError = true;
+                process.Start();
+                StreamReader reader = process.StandardError;
                 // Stderr is drained so ffmpeg does not block on a full pipe before exiting.
                 do
                 {
-                    String currentLine = reader.ReadLine();
+                    reader.ReadLine();
                 }
                 while (!reader.EndOfStream);
-                process2.WaitForExit();
-                process2.Close();
+                process.WaitForExit();
+                process.Close();
             }
             catch
             {
