@@ -31,23 +31,23 @@ namespace FFME
         /// shown.
         /// </summary>
         private readonly Dictionary<int, string> response_messages = new Dictionary<int, string>{
-            {-1, (Application.Current.Resources["service_unknown"]).ToString()},
-            {-2, (Application.Current.Resources["service_argument"]).ToString()},
-            {-3, (Application.Current.Resources["service_user_not_found"]).ToString()},
-            {-4, (Application.Current.Resources["service_phone_not_exist"]).ToString()},
-            {-5, (Application.Current.Resources["service_projector_code_invalid"]).ToString()},
-            {-6, (Application.Current.Resources["service_movie_not_found"]).ToString()},
-            {-7, (Application.Current.Resources["service_play_count_expire"]).ToString()},
-            {-8, (Application.Current.Resources["service_timeout"]).ToString()},
-            {-9, (Application.Current.Resources["service_access"]).ToString()},
-            {-10, (Application.Current.Resources["service_permission"]).ToString()},
-            {-11, (Application.Current.Resources["service_user_not_active"]).ToString()},
-            {-12, (Application.Current.Resources["service_file_upload_token_header_failed"]).ToString()},
-            {-13, (Application.Current.Resources["service_file_upload_token_unauhthorize"]).ToString()},
-            {-14, (Application.Current.Resources["service_file_upload_error"]).ToString()},
-            {-15, (Application.Current.Resources["service_user_login_suggest_access"]).ToString()},
-            {-16, (Application.Current.Resources["service_file_upload_one_use_token_failed"]).ToString()},
-            {-17, (Application.Current.Resources["service_file_upload_max_size_exceed"]).ToString()}
+            {-1, Application.Current.Resources["service_unknown"].ToString()},
+            {-2, Application.Current.Resources["service_argument"].ToString()},
+            {-3, Application.Current.Resources["service_user_not_found"].ToString()},
+            {-4, Application.Current.Resources["service_phone_not_exist"].ToString()},
+            {-5, Application.Current.Resources["service_projector_code_invalid"].ToString()},
+            {-6, Application.Current.Resources["service_movie_not_found"].ToString()},
+            {-7, Application.Current.Resources["service_play_count_expire"].ToString()},
+            {-8, Application.Current.Resources["service_timeout"].ToString()},
+            {-9, Application.Current.Resources["service_access"].ToString()},
+            {-10, Application.Current.Resources["service_permission"].ToString()},
+            {-11, Application.Current.Resources["service_user_not_active"].ToString()},
+            {-12, Application.Current.Resources["service_file_upload_token_header_failed"].ToString()},
+            {-13, Application.Current.Resources["service_file_upload_token_unauhthorize"].ToString()},
+            {-14, Application.Current.Resources["service_file_upload_error"].ToString()},
+            {-15, Application.Current.Resources["service_user_login_suggest_access"].ToString()},
+            {-16, Application.Current.Resources["service_file_upload_one_use_token_failed"].ToString()},
+            {-17, Application.Current.Resources["service_file_upload_max_size_exceed"].ToString()}
         };
         private List<string> forbidden_file_extensions = new List<string> { ".app", ".asp", ".bat", ".cmd", ".com", ".csh", ".exe", ".js", ".jse", ".msi", ".reg", ".vb", ".vbe", ".vbs" };
 
@@ -97,14 +97,14 @@ namespace FFME
             {
                 survey_attachment_file_path = dlg.FileName;
                 // Send stays off until the new choice passes both checks below.
-                this.bt_attchment_send.IsEnabled = false;
+                this.bt_attachment_send.IsEnabled = false;
                 FileInfo fi = new FileInfo(survey_attachment_file_path);
                 // 1048576 bytes is one MiB, and the limit is 127 MiB. The division is in double,
                 // so fractions count: 133169152 bytes is exactly 127.0 and passes, while one more
                 // byte is rejected.
                 if ((fi.Length / 1048576.0) > 127)
                 {
-                    MessageHandler.ShowMessageBox((Application.Current.Resources["poll_attachment_max_reached"]).ToString(), (Application.Current.Resources["poll_error"]).ToString(), "OK", MessageBoxImage.Warning);
+                    MessageHandler.ShowMessageBox(Application.Current.Resources["poll_attachment_max_reached"].ToString(), Application.Current.Resources["poll_error"].ToString(), "OK", MessageBoxImage.Warning);
                     // The path is cleared so a rejected file is not kept as the current selection.
                     survey_attachment_file_path = null;
                     return;
@@ -116,11 +116,11 @@ namespace FFME
                 {
                     this.tb_attachment_file_address.Text = survey_attachment_file_path;
                     this.tb_attachment_file_title.Text = Path.GetFileName(survey_attachment_file_path);
-                    this.bt_attchment_send.IsEnabled = true;
+                    this.bt_attachment_send.IsEnabled = true;
                 }
                 else
                 {
-                    MessageHandler.ShowMessageBox((Application.Current.Resources["poll_attachment_forbidden_file"]).ToString(), (Application.Current.Resources["poll_error"]).ToString(), "", MessageBoxImage.Error);
+                    MessageHandler.ShowMessageBox(Application.Current.Resources["poll_attachment_forbidden_file"].ToString(), Application.Current.Resources["poll_error"].ToString(), "", MessageBoxImage.Error);
                     survey_attachment_file_path = null;
                 }
             }
@@ -128,7 +128,7 @@ namespace FFME
         }
 
         //function یه فایل را با استفاده از اطلاعاتی که توسط سرور ارائه شده آپلود می کند
-        private async void Bt_attchment_send_Click(object sender, RoutedEventArgs e)
+        private async void Bt_attachment_send_Click(object sender, RoutedEventArgs e)
         {
             string contentType = "";
             // Getting token from web server
@@ -136,7 +136,7 @@ namespace FFME
             {
                 Token = MainData.Token,
                 Title = Path.GetFileName(survey_attachment_file_path),
-                Description = tb_attachment_file_description.Text.ToString()
+                Description = tb_attachment_file_description.Text
             };
             
             ServiceResponse tokenResponseObj = await WebServiceConnector.getInstance().GetUploadTokenService(tokenRequestObj);
@@ -170,7 +170,7 @@ namespace FFME
                 // The upload call is synchronous, so it runs on its own thread to keep the window
                 // responsive. When the upload fails, UploadFileService shows its own message and
                 // returns null; the finally block then shows nothing more and the window stays open.
-                Thread A = new Thread(o =>
+                Thread uploadThread = new Thread(o =>
                 {
                     try
                     {
@@ -187,9 +187,9 @@ namespace FFME
                             {
                                 // An open PollPage collects the attachment id. With none open, as
                                 // when it was closed during the upload, there is nothing to add to.
-                                PollPage PP = Application.Current.Windows.OfType<PollPage>().FirstOrDefault();
-                                PP?.attachments_id.Add(uploadFileData.ID.ToString());
-                                MessageHandler.ShowMessageBox((Application.Current.Resources["poll_attachment_successful"]).ToString(), "", "", MessageBoxImage.Information);
+                                PollPage pollPage = Application.Current.Windows.OfType<PollPage>().FirstOrDefault();
+                                pollPage?.attachments_id.Add(uploadFileData.ID.ToString());
+                                MessageHandler.ShowMessageBox(Application.Current.Resources["poll_attachment_successful"].ToString(), "", "", MessageBoxImage.Information);
                                 this.Close();
                             }));
                         }
@@ -197,17 +197,17 @@ namespace FFME
                         {
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                MessageHandler.ShowMessageBox(response_messages[uploadResponseObj.Code], (Application.Current.Resources["service_error"]).ToString(), "OK", MessageBoxImage.Error);
+                                MessageHandler.ShowMessageBox(response_messages[uploadResponseObj.Code], Application.Current.Resources["service_error"].ToString(), "OK", MessageBoxImage.Error);
                             }));
                         }
                     }
                 });
-                A.Start();
+                uploadThread.Start();
 
             }
             else
             {
-                MessageHandler.ShowMessageBox(response_messages[tokenResponseObj.Code], (Application.Current.Resources["service_error"]).ToString(), "OK", MessageBoxImage.Error);
+                MessageHandler.ShowMessageBox(response_messages[tokenResponseObj.Code], Application.Current.Resources["service_error"].ToString(), "OK", MessageBoxImage.Error);
             }         
         }
     }
