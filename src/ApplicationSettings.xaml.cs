@@ -53,36 +53,28 @@ namespace FFME
             LocalizationHandler.SetLanguage("fa");
 
             // This is itself a Window, so GetWindow returns this dialog.
-            Window curWindow = Window.GetWindow(this);
-
-            curWindow.Close();
+            Window.GetWindow(this).Close();
         }
 
         private void Btn_settings_lang_arabic_Click(object sender, RoutedEventArgs e)
         {
             LocalizationHandler.SetLanguage("ar");
 
-            Window curWindow = Window.GetWindow(this);
-
-            curWindow.Close();
+            Window.GetWindow(this).Close();
         }
 
         private void Btn_settings_lang_english_Click(object sender, RoutedEventArgs e)
         {
             LocalizationHandler.SetLanguage("en");
 
-            Window curWindow = Window.GetWindow(this);
-
-            curWindow.Close();
+            Window.GetWindow(this).Close();
         }
 
         private void Btn_settings_lang_spanish_Click(object sender, RoutedEventArgs e)
         {
             LocalizationHandler.SetLanguage("spa");
 
-            Window curWindow = Window.GetWindow(this);
-
-            curWindow.Close();
+            Window.GetWindow(this).Close();
         }
     }
 }

@@ -207,18 +207,16 @@ namespace FFME
                     requestObj.MovieId = data_reader.GetString(4);
                     requestObj.Event = data_reader.GetString(3);
                     requestObj.Type = "1";
-                    string Description = GetDescription(data_reader.GetString(5));
-                    requestObj.Description = Description;
+                    requestObj.Description = GetDescription(data_reader.GetString(5));
 
                     try
                     {
                         SetLogResponse responseObj = await WebServiceConnector.getInstance().SetLogService(requestObj);
                         if (responseObj.Code == 1)
                         {
-                            string tmp = "UPDATE EventLog SET Synced = '1' WHERE Number = @number";
                             // This uses the separate command object because data_reader is still
                             // open on command_reader.
-                            command.CommandText = tmp;
+                            command.CommandText = "UPDATE EventLog SET Synced = '1' WHERE Number = @number";
                             command.Parameters.Clear();
                             command.Parameters.AddWithValue("@number", data_reader.GetValue(0));
                             command.ExecuteNonQuery();

@@ -100,7 +100,7 @@ namespace FFME {
             // With no attachments the string stays empty.
             foreach (string str in attachments_id) { files += str + "-"; }
 
-            FeedBackRequest requestObj = (new FeedBackRequest {
+            FeedBackRequest requestObj = new FeedBackRequest {
                 Token = MainData.Token,
                 Description = tb_screening_description.Text,
                 Location = tb_screening_place.Text,
@@ -116,7 +116,7 @@ namespace FFME {
                 TicketType = "Test",
                 FileList = files,
                 IsPreviousFeedback = isPreviousFeedback
-            });
+            };
 
             // Pending logs are synced before the survey is sent. If that fails, the survey is not
             // sent, Error 110 is shown, and the button and spinner are restored here because this

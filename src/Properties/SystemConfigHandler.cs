@@ -36,7 +36,7 @@ namespace FFME.Properties {
                                         // WMI reports TotalVisibleMemorySize in kilobytes, so
                                         // dividing by 1024 gives MB. For example, 8388608 KB gives
                                         // 8192 MB.
-                                        system_config += "Memory: " + (Int32.Parse((prop.Value).ToString()) / 1024).ToString() + " MB; ";
+                                        system_config += "Memory: " + (Int32.Parse(prop.Value.ToString()) / 1024).ToString() + " MB; ";
                                         break;
                                     case "Caption":
                                         // Both classes have a Caption and a Name. Each is kept
